@@ -1,0 +1,7 @@
+namespace Fennelia.UtilityAI
+{
+	public enum AbortMode
+	{
+		Graceful
+	}
+}

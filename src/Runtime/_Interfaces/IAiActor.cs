@@ -1,0 +1,9 @@
+using Fennelia.Utilities;
+
+namespace Fennelia.UtilityAI
+{
+	public interface IAiActor
+	{
+		IAsync Execute();
+	}
+}

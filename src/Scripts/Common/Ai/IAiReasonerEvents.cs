@@ -1,0 +1,13 @@
+namespace SongsOfConquest.Common.Ai
+{
+    using System;
+
+    public interface IAiReasonerEvents
+    {
+        Action OnThinkStart { get; set; }
+        Action OnThinkEnd { get; set; }
+
+        Action OnBeforeDecisionsGathered { get; set; }
+        Action OnBeforeDecisionsRecalculated { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fennelia.UtilityAI.Blackboard
+{
+	public interface IKnowledgeSource
+	{
+		bool IsEnabled { get; }
+
+		void Configure(IBlackboard blackboard);
+	}
+}
