@@ -1,0 +1,6 @@
+namespace Fennelia.UtilityAI
+{
+	public interface IDecisionInput
+	{
+	}
+}

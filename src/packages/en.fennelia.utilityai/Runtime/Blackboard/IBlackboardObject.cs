@@ -1,0 +1,6 @@
+namespace Fennelia.UtilityAI.Blackboard
+{
+	public interface IBlackboardObject
+	{
+	}
+}
