@@ -19,7 +19,7 @@ namespace Fennelia.UtilityAI
 
 		public void Resume()
 		{
-			Callback.Complete(null);
+			Callback.Complete(BestDecision);
 		}
 
 		public void SelectAndResume(AiDecisionData select)

@@ -35,7 +35,7 @@ namespace Fennelia.UtilityAI {
     public Action OnBeforeDecisionsGathered { get; set; }
     public Action OnBeforeDecisionsRecalculated { get; set; }
 
-    public T Context { get; }
+    public T Context { get; set; }
     public Action<DecisionShortCircuit> OnShortCircuit { get; set; }
 
     protected Type  ProviderToBreakOn { get; set; }
@@ -172,6 +172,7 @@ namespace Fennelia.UtilityAI {
         var getOptions = provider.GetOptions(context);
 
         while (!getOptions.IsCompleted) yield return null;
+        OnBeforeDecisionsRecalculated.SafeInvoke();
         
         var calculations = new List<Async>();
         int calculationCount = 0;
