@@ -41,7 +41,7 @@ namespace Villager
 
 	public class VillagerOption : AbstractWeightedAiOption<VillagerState>
 	{
-		[Inject] private DiContainer _container;
+		[Inject] private DiContainer _container = null;
 		private readonly VillagerState _state;
 		private readonly Action<VillagerOption> _initConsiderations;
 

@@ -89,7 +89,7 @@ namespace Fennelia.UtilityAI
 				byte combined = _influences[0].GetInfluenceValues()[index];
 				for (int mapIndex = 1; mapIndex < _influences.Length; ++mapIndex)
 					combined = InfluenceMap.Combine(combined, _influences[mapIndex].GetInfluenceValues()[index]);
-				result = InfluenceMap.ByteToFloat(combined);
+				result = InfluenceMap.NormalizeInfluence(combined);
 			}
 			else
 				result = _combinedBytes[PointToIndex(x, y)] / 255f * 2f;
