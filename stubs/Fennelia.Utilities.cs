@@ -68,11 +68,10 @@ namespace Fennelia.Utilities
 
 		public void Update()
 		{
-			foreach (var task in _running.OrderByDescending(t => t.priority).ToList())
-			{
-				_running.Remove(task);
+			var stepping = _running.OrderByDescending(t => t.priority).ToList();
+			_running.Clear();
+			foreach (var task in stepping)
 				Start(task);
-			}
 		}
 
 		private void Start((IEnumerator routine, Action onComplete, bool priority) task)
