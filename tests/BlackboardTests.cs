@@ -47,10 +47,10 @@ namespace Fennelia.UtilityAI.Tests
 			var reasoner = village.Reasoner(options);
 			var consideration = new VillagerConsideration(village.State, s => new UtilityCalculation(s.Hunger));
 			var blackboard = new BasicBlackboard();
-			var controller = new BasicBlackboardController(blackboard);
+			var controller = new BasicBlackboardController(blackboard, new List<IKnowledgeSource> { consideration });
 
 			controller.Add(reasoner);
-			controller.Add(new List<IKnowledgeSource> { options[0], consideration });
+			controller.Add(new List<IKnowledgeSource> { options[0] });
 
 			foreach (var source in new IKnowledgeSource[] { reasoner, options[0], consideration })
 				Assert.Same(blackboard, source.GetType().GetProperty("Blackboard", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(source));

@@ -33,9 +33,10 @@ namespace Fennelia.UtilityAI.Tests
 			Assert.Equal(128, map.GetInfluenceAt(4, 1));
 			Assert.Equal(1, map.influenceCount);
 			Assert.Equal(228 / 255f * 2, map.GetNormalizedInfluenceAt(1, 1), 5);
-			// the cells up to one before the point: (0, 0), (1, 0), (0, 1) and (1, 1)
-			Assert.Equal((203 + 228 + 228 + 228) / 4f, map.GetWeightedInfluenceAt(new Vector2Int(1, 1)), 5);
-			Assert.Equal(203f, map.GetWeightedInfluenceAt(new Vector2Int(0, 0)), 5);
+			// the cells within one of the point, on the map
+			Assert.Equal((203 + 228 + 203 + 228 + 228 + 228 + 203 + 228 + 203) / 9f, map.GetWeightedInfluenceAt(new Vector2Int(1, 1)), 5);
+			Assert.Equal((203 + 228 + 228 + 228) / 4f, map.GetWeightedInfluenceAt(new Vector2Int(0, 0)), 5);
+			Assert.Equal(128f, map.GetWeightedInfluenceAt(new Vector2Int(7, 7)), 5);
 		}
 
 		[Fact]
@@ -87,6 +88,8 @@ namespace Fennelia.UtilityAI.Tests
 			Assert.Equal(InfluenceMap.NormalizeInfluence(InfluenceMap.Combine(68, 128)), lazy.GetInfluenceAt(6, 6), 5);
 			Assert.Equal(1f, lazy.GetInfluenceAt(new Vector2Int(0, 8)));
 			Assert.Equal(1f, eager.GetInfluenceAt(-1, 0));
+			var around = from x in new[] { 6, 7 } from y in new[] { 5, 6, 7 } select eager.GetInfluenceAt(x, y);
+			Assert.Equal(around.Average(), lazy.GetWeightedInfluenceAt(new Vector2Int(7, 6)), 5);
 		}
 
 		[Fact]

@@ -97,9 +97,10 @@ namespace Fennelia.UtilityAI.Tests
 		{
 			try
 			{
+				// with no target and no vSync, one refresh of the stand-in's 60 Hz screen
+				Assert.Equal(15f, AsyncBasicReasoner<VillagerState>.GetFrameBudgetInMillis(), 3);
 				Application.targetFrameRate = 50;
 				Assert.Equal(18f, AsyncBasicReasoner<VillagerState>.GetFrameBudgetInMillis(), 3);
-				// the stand-in's screen refreshes at 60 Hz
 				QualitySettings.vSyncCount = 2;
 				Assert.Equal(30f, AsyncBasicReasoner<VillagerState>.GetFrameBudgetInMillis(), 3);
 			}
@@ -133,6 +134,7 @@ namespace Fennelia.UtilityAI.Tests
 			var think = reasoner.Think(village.State);
 			village.Processor.Update();
 			var abort = reasoner.Abort();
+			var slowAbort = slow.Abort();
 			village.Run(think);
 			for (var i = 0; i < 5; i++)
 				village.Processor.Update();
@@ -140,6 +142,7 @@ namespace Fennelia.UtilityAI.Tests
 			Assert.True(think.Result.Aborted);
 			Assert.Null(think.Result.Option);
 			Assert.True(abort.IsCompleted && abort.Result.Successful);
+			Assert.True(slowAbort.IsCompleted && slowAbort.Result.Successful);
 			Assert.Equal(1, calculated);
 		}
 

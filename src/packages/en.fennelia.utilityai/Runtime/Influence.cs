@@ -56,15 +56,15 @@ namespace Fennelia.UtilityAI
 		{
             float sum = 0.0f;
             float count = 0.0f;
-			for (int x = -radius; x < radius; ++x)
+			for (int x = -radius; x <= radius; ++x)
 			{
                 int tgtX = point.x + x;
-				if (tgtX >= 0)
+				if (tgtX >= 0 && tgtX < _width)
 				{
-					for (int y = -radius; y < radius; ++y)
+					for (int y = -radius; y <= radius; ++y)
 					{
                         int tgtY = point.y + y;
-						if (tgtY >= 0)
+						if (tgtY >= 0 && tgtY < _combinedBytes.Length / _width)
 						{
                             sum += this.GetInfluenceAt(tgtX, tgtY);
                             ++count;
@@ -271,15 +271,15 @@ namespace Fennelia.UtilityAI
 		{
             float sum = 0.0f;
             float count = 0.0f;
-			for (int x = -radius; x < radius; ++x)
+			for (int x = -radius; x <= radius; ++x)
 			{
                 int tgtX = point.x + x;
-				if (tgtX >= 0)
+				if (tgtX >= 0 && tgtX < _width)
 				{
-					for (int y = -radius; y < radius; ++y)
+					for (int y = -radius; y <= radius; ++y)
 					{
                         int tgtY = point.y + y;
-						if (tgtY >= 0)
+						if (tgtY >= 0 && tgtY < _height)
 						{
 							sum += GetInfluenceAt((byte)tgtX, (byte)tgtY);
             				++count;

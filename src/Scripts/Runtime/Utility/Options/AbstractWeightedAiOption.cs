@@ -141,6 +141,8 @@ namespace Fennelia.UtilityAI {
           break;
         }
       }
+
+      ResetAborted();
     }
 
     public virtual void Dispose() { }

@@ -238,8 +238,8 @@ namespace Fennelia.UtilityAI {
     public static float GetFrameBudgetInMillis() {
       int target = Application.targetFrameRate;
 
-      if (QualitySettings.vSyncCount > 0)
-        target = (int)Math.Round(Screen.currentResolution.refreshRateRatio.value) / QualitySettings.vSyncCount;
+      if (QualitySettings.vSyncCount > 0 || target <= 0)
+        target = (int)Math.Round(Screen.currentResolution.refreshRateRatio.value) / Math.Max(QualitySettings.vSyncCount, 1);
       
       return 1.0f / target * 1000.0f * AiFrameAllowance;
     }

@@ -13,6 +13,7 @@ namespace Fennelia.UtilityAI.Blackboard
 		{
 			Blackboard = blackboard ?? throw new ArgumentNullException(nameof(blackboard));
 			KnowledgeSources = knowledgeSources ?? new List<IKnowledgeSource>();
+			KnowledgeSources.ForEach(s => s.Configure(Blackboard));
 		}
 
 		public void Add(IKnowledgeSource source)
