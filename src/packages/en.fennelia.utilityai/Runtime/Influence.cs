@@ -64,7 +64,7 @@ namespace Fennelia.UtilityAI
 					for (int y = -radius; y <= radius; ++y)
 					{
                         int tgtY = point.y + y;
-						if (tgtY >= 0 && tgtY < _combinedBytes.Length / _width)
+						if (tgtY >= 0 && tgtY < _influences[0].height)
 						{
                             sum += this.GetInfluenceAt(tgtX, tgtY);
                             ++count;
