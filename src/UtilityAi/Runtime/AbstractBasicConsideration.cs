@@ -29,7 +29,7 @@ namespace Fennelia.UtilityAI
             set { }
         }
 
-        public virtual float BaseScore { get; protected set; } = (float)AiUtilityScore.Discard;
+        public virtual float BaseScore { get; protected set; } = AiUtilityScore.Discard;
         public virtual int SuggestedRank { get; protected set; } = 40;
         public virtual float Multiplier { get; protected set; } = 1f;
         public bool IsIndifferent { get; protected set; } = false;

@@ -149,8 +149,8 @@ namespace Fennelia.UtilityAI
 		
 		// performance caches
 		private const float sByteMinAsFloat = 128f;
-		private const float sByteMaxAsFloat = (float)sbyte.MaxValue;
-		private const float byteMaxAsFloat = (float)byte.MaxValue;
+		private const float sByteMaxAsFloat = sbyte.MaxValue;
+		private const float byteMaxAsFloat = byte.MaxValue;
 
         private static Dictionary<float, byte> floatToByteCache = new Dictionary<float, byte>();
 		

@@ -71,7 +71,7 @@ namespace Fennelia.UtilityAI
 
 		public UtilityCalculation(AiUtilityScore score, float multiplier = AiUtilityMultiplier.Default, int rank = AiUtilityRank.Medium, bool immutable = false, bool indifferent = false)
 		{
-			Score = (float)score;
+			Score = score;
 			Multiplier = multiplier;
 			Rank = rank;
 			IsIndifferent = indifferent;

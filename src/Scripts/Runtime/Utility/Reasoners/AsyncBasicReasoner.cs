@@ -153,7 +153,7 @@ namespace Fennelia.UtilityAI {
     }
 
     private void AbortChildren() {
-      foreach (var d in _decisions) ((IAiAbortable)d.Option).Abort(AbortMode.Graceful);
+      foreach (var d in _decisions) d.Option.Abort(AbortMode.Graceful);
     }
 
     private void ResetAborted() {
@@ -180,7 +180,7 @@ namespace Fennelia.UtilityAI {
 
         foreach (IAiOption<IDecisionInput> option in getOptions.Result) {
           if(IsAborted) {
-            foreach(var aiDecisionData in calculatedDecisions) ((IAiAbortable)aiDecisionData.Option).Abort(AbortMode.Graceful);
+            foreach(var aiDecisionData in calculatedDecisions) aiDecisionData.Option.Abort(AbortMode.Graceful);
             yield break;
           }
           
