@@ -30,8 +30,8 @@ namespace Fennelia.UtilityAI
         }
 
         public virtual float BaseScore { get; protected set; } = AiUtilityScore.Discard;
-        public virtual int SuggestedRank { get; protected set; } = 40;
-        public virtual float Multiplier { get; protected set; } = 1f;
+        public virtual int SuggestedRank { get; protected set; } = AiUtilityRank.Medium;
+        public virtual float Multiplier { get; protected set; } = AiUtilityMultiplier.Default;
         public bool IsIndifferent { get; protected set; } = false;
         public bool IsEnabled { get; } = true;
 

@@ -92,7 +92,7 @@ namespace Fennelia.UtilityAI
 				result = InfluenceMap.NormalizeInfluence(combined);
 			}
 			else
-				result = _combinedBytes[PointToIndex(x, y)] / 255f * 2f;
+				result = InfluenceMap.NormalizeInfluence(_combinedBytes[index]);
 			return result;
 		}
 
@@ -353,7 +353,7 @@ namespace Fennelia.UtilityAI
 		{
 			// highest
 			if (value >= 1)
-				return 255;
+				return byte.MaxValue;
 			// lowest
 			if (value <= 0)
 				return 0;

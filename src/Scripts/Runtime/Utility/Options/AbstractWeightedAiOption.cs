@@ -33,7 +33,7 @@ namespace Fennelia.UtilityAI {
 
     public virtual int Rank {
       get {
-        var highestRank = -10;
+        var highestRank = AiUtilityRank.Init;
 
         foreach (var consideration in Considerations)
           if (!consideration.IsIndifferent && consideration.SuggestedRank > highestRank)
