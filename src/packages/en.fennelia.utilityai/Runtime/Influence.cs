@@ -25,17 +25,17 @@ namespace Fennelia.UtilityAI
 		public CombinedInfluences(InfluenceMap[] influences, bool isLazy = false)
 		{
 			_influences = influences;
-			InfluenceMap influenceMap1 = _influences[0];
-			_width = influenceMap1.width;
+			InfluenceMap firstMap = _influences[0];
+			_width = firstMap.width;
 
 			_combinedBytes = new byte[0];
 			_isLazy = isLazy;
 			if (_isLazy)
-				System.Array.Resize(ref _combinedBytes, influenceMap1.GetInfluenceValues().Length);
+				System.Array.Resize(ref _combinedBytes, firstMap.GetInfluenceValues().Length);
 			else
 			{
 				// the influence maps only contain bytes, so if they are gonna do operations like multiplying, the numbers need to be turned into floats and then back
-				_combinedBytes = influenceMap1.GetInfluenceValues().ToArray();
+				_combinedBytes = firstMap.GetInfluenceValues().ToArray();
 				for (int index = 1; index < influences.Length; ++index)
 					InfluenceMap.Combine(_combinedBytes, influences[index].GetInfluenceValues(), ref _combinedBytes);
 			}
